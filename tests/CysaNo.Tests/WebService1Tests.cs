@@ -1,0 +1,160 @@
+using CysaNo;
+using DB.WebService.DAT;
+using Newtonsoft.Json;
+using System;
+using System.Linq;
+using Xunit;
+
+// 需要 db/setup.sh 建好的 MariaDB；每個測試先清掉再寫入自己的資料
+public class WebService1Tests
+{
+    static WebService1.ResultClass Commit(string account, string endFlag, string endStatus, string formType, string status, params string[] sns)
+    {
+        string data = JsonConvert.SerializeObject(sns.Select(sn => new { SN = sn, TaskID = "T1", StepID = "S1", NodeName = "決行", FormType = formType, HandleLeadTitle = "主任", HandleAccount = "u001", HandleDate = "2026/12/13 10:20:30", HandleStatus = status, HandleCommit = "同意", HandleEndFlag = endFlag, HandleEndStatus = endStatus }));
+        DBHelper.Execute("B", "DELETE FROM WSProcessCommit_Log WHERE Account=@p0", account);
+        return JsonConvert.DeserializeObject<WebService1.ResultClass>(new WebService1().WSProcessCommit(account, "secret", data));
+    }
+
+    //F 的 actMain 案件 104-wordNum-1 (acmNo=wordNum)，旗標都設成 flag，actPay 核准金額 payMoney
+    static void Seed(string wordNum, decimal acmMoney, int flag, decimal payMoney)
+    {
+        DBHelper.Execute("F", "DELETE FROM actMain WHERE acmWordNum=@p0; DELETE FROM BPMHistoryList WHERE acmWordNum=@p0; DELETE FROM actPay WHERE acmYear=104 AND acmNo=@p0;"
+            + "INSERT INTO actMain (acmYear,acmWordNum,acmNo1,acmNo,acmMoney,acmPassFlag,acmUnitPassFlag,BPMFlag,acmPassUser,acmPassDate) VALUES (104,@p0,1,@p0,@p1,@p2,@p2,@p2,'old','2020-01-01')", wordNum, acmMoney, flag);
+        if (payMoney > 0)
+            DBHelper.Execute("F", "INSERT INTO actPay (acmYear,acmNo,acpPayYear,acpPayNo,acpPassMoney) VALUES (104,@p0,104,1,@p1)", wordNum, payMoney);
+    }
+
+    static object Get(string db, string sql, params object[] values)
+    {
+        return DBHelper.Query(db, sql, values).Rows[0][0];
+    }
+
+    static object ActMain(string wordNum, string col)
+    {
+        return Get("F", "SELECT " + col + " FROM actMain WHERE acmWordNum=@p0", wordNum);
+    }
+
+    static long History(string wordNum)
+    {
+        return Convert.ToInt64(Get("F", "SELECT COUNT(*) FROM BPMHistoryList WHERE acmWordNum=@p0", wordNum));
+    }
+
+    static long LogRows(string account)
+    {
+        return Convert.ToInt64(Get("B", "SELECT COUNT(*) FROM WSProcessCommit_Log WHERE Account=@p0 AND Password='******'", account));
+    }
+
+    [Fact]
+    public void WSProcessCommit_ApprovingRow_UpdatesCaseSavesHistoryAndLogs()
+    {
+        Seed("10400801", 0, 0, 0);
+        WebService1.ResultClass result = Commit("t-approve", "1", "1", "A1", "1", "F10400801-1");
+
+        Assert.True(result.success, result.msg);
+        Assert.Equal("1個資料列受影響", result.msg);
+        Assert.Equal(1, ActMain("10400801", "acmPassFlag"));
+        Assert.Equal("u001", ActMain("10400801", "acmPassUser"));
+        Assert.Equal(new DateTime(2026, 12, 13, 10, 20, 30), ActMain("10400801", "acmPassDtime"));
+        Assert.Equal(new DateTime(2026, 12, 13), ActMain("10400801", "acmPassDate"));
+        Assert.Equal("F10400801-1", Get("F", "SELECT SN FROM BPMHistoryList WHERE acmWordNum='10400801' AND acmYear=104 AND acmNo1=1"));
+        Assert.Equal(2, LogRows("t-approve"));
+    }
+
+    [Theory]
+    [InlineData("10400802", 0, 0, "總金額為零，請先確認是否已登打資料")]
+    [InlineData("10400803", 5000, 3000, "請購金額錯與總金額不符合，請確認")]
+    [InlineData("10400804", 5000, 5000, "1個資料列受影響")]
+    public void WSProcessCommit_A5UnitPass_ChecksTotals(string wordNum, decimal acmMoney, decimal payMoney, string msg)
+    {
+        Seed(wordNum, acmMoney, 0, payMoney);
+        WebService1.ResultClass result = Commit("t-a5", "0", "", "A5", "1", "F" + wordNum + "-1");
+
+        bool passed = acmMoney == payMoney && payMoney > 0;
+        Assert.Equal(passed, result.success);
+        Assert.Equal(msg, result.msg);
+        Assert.Equal(passed ? 1 : 0, ActMain(wordNum, "acmUnitPassFlag"));
+        Assert.Equal(passed ? 1 : 0, History(wordNum));
+    }
+
+    [Fact]
+    public void WSProcessCommit_ClosingRow_ClearsFlags()
+    {
+        Seed("10400805", 0, 1, 0);
+        WebService1.ResultClass result = Commit("t-close", "1", "2", "A1", "1", "F10400805-1");
+
+        Assert.True(result.success, result.msg);
+        foreach (string col in new[] { "acmPassFlag", "acmUnitPassFlag", "BPMFlag" })
+            Assert.Equal(0, ActMain("10400805", col));
+        Assert.Equal(DBNull.Value, ActMain("10400805", "acmPassUser"));
+        Assert.Equal(DBNull.Value, ActMain("10400805", "acmPassDate"));
+    }
+
+    [Fact]
+    public void WSProcessCommit_RowWithoutChange_SavesHistoryOnly()
+    {
+        Seed("10400806", 0, 1, 0);
+        WebService1.ResultClass result = Commit("t-same", "0", "", "A1", "1", "F10400806-1");
+
+        Assert.True(result.success, result.msg);
+        Assert.Equal("無任何資料異動[不需異動DB]", result.msg);
+        Assert.Equal(1, ActMain("10400806", "acmPassFlag"));
+        Assert.Equal(1, History("10400806"));
+    }
+
+    [Fact]
+    public void WSProcessCommit_LetterWithoutDatabase_CommitsNothing()
+    {
+        Seed("10400807", 0, 0, 0);
+        WebService1.ResultClass result = Commit("t-noletter", "1", "1", "A1", "1", "F10400807-1", "Z10400807-1");
+
+        Assert.False(result.success);
+        Assert.Equal(0, ActMain("10400807", "acmPassFlag"));
+        Assert.Equal(0, History("10400807"));
+        Assert.Equal(2, LogRows("t-noletter"));
+    }
+
+    [Fact]
+    public void WSProcessCommit_BadData_Fails()
+    {
+        WebService1 service = new WebService1();
+        WebService1.ResultClass invalid = JsonConvert.DeserializeObject<WebService1.ResultClass>(service.WSProcessCommit("t-bad", "", "not json"));
+        WebService1.ResultClass empty = JsonConvert.DeserializeObject<WebService1.ResultClass>(service.WSProcessCommit("t-bad", "", "[]"));
+
+        Assert.False(invalid.success);
+        Assert.NotEmpty(invalid.msg);
+        Assert.False(empty.success);
+        Assert.Equal("表單沒有任何資料，請確認是否格是正確", empty.msg);
+    }
+
+    [Fact]
+    public void UpdateactPayData_UpdatesSampleRow()
+    {
+        DBHelper.Execute("B", "DELETE FROM actPay WHERE acmYear=103 AND acmNo=10; INSERT INTO actPay (acmYear,acmNo,acpPayYear,acpPayNo,acpPassFlag,acpPassMoney,acpPassUser) VALUES (103,10,103,1,0,100,'old')");
+
+        Assert.True(JsonConvert.DeserializeObject<WebService1.ResultClass>(new WebService1().UpdateactPayData()).success);
+        Assert.Equal(1, Get("B", "SELECT acpPassFlag FROM actPay WHERE acmYear=103 AND acmNo=10"));
+        Assert.Equal(DateTime.Today, Get("B", "SELECT acpPassDate FROM actPay WHERE acmYear=103 AND acmNo=10"));
+        Assert.Equal(DBNull.Value, Get("B", "SELECT acpPassMoney FROM actPay WHERE acmYear=103 AND acmNo=10"));
+        Assert.Equal("測試人員", Get("B", "SELECT acpPassUser FROM actPay WHERE acmYear=103 AND acmNo=10"));
+    }
+
+    [Fact]
+    public void UpdateactMainData_UpdatesSampleRow()
+    {
+        DBHelper.Execute("F", "DELETE FROM actMain WHERE acmYear=105 AND acmWordNum='10400846'; INSERT INTO actMain (acmYear,acmWordNum,acmNo1,acmPassFlag) VALUES (105,'10400846',1,1)");
+
+        Assert.True(JsonConvert.DeserializeObject<WebService1.ResultClass>(new WebService1().UpdateactMainData()).success);
+        Assert.Equal(0, Get("F", "SELECT acmPassFlag FROM actMain WHERE acmYear=105 AND acmWordNum='10400846'"));
+        Assert.Equal(DateTime.Today, Get("F", "SELECT acmPassDate FROM actMain WHERE acmYear=105 AND acmWordNum='10400846'"));
+        Assert.Equal("測試人員", Get("F", "SELECT acmPassUser FROM actMain WHERE acmYear=105 AND acmWordNum='10400846'"));
+    }
+
+    [Fact]
+    public void SimpleCalls_Answer()
+    {
+        WebService1 service = new WebService1();
+        Assert.Equal("Hello World", service.HelloWorld());
+        Assert.Equal(5, service.HelloWorld2(2, 3));
+        Assert.Equal("ungWv48Bz+pBQUDeXa4iI7ADYaOWF3qctBD/YfIAFa0=", service.GetString_SHA256("abc"));
+    }
+}
