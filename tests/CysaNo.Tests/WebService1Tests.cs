@@ -2,6 +2,7 @@ using CysaNo;
 using DB.WebService.DAT;
 using Newtonsoft.Json;
 using System;
+using System.Data;
 using System.Linq;
 using Xunit;
 
@@ -24,24 +25,24 @@ public class WebService1Tests
             DBHelper.Execute("F", "INSERT INTO actPay (acmYear,acmNo,acpPayYear,acpPayNo,acpPassMoney) VALUES (104,@p0,104,1,@p1)", wordNum, payMoney);
     }
 
-    static object Get(string db, string sql, params object[] values)
+    static DataRow Row(string db, string sql, params object[] values)
     {
-        return DBHelper.Query(db, sql, values).Rows[0][0];
+        return DBHelper.Query(db, sql, values).Rows[0];
     }
 
-    static object ActMain(string wordNum, string col)
+    static DataRow ActMain(string wordNum)
     {
-        return Get("F", "SELECT " + col + " FROM actMain WHERE acmWordNum=@p0", wordNum);
+        return Row("F", "SELECT * FROM actMain WHERE acmWordNum=@p0", wordNum);
     }
 
     static long History(string wordNum)
     {
-        return Convert.ToInt64(Get("F", "SELECT COUNT(*) FROM BPMHistoryList WHERE acmWordNum=@p0", wordNum));
+        return Convert.ToInt64(Row("F", "SELECT COUNT(*) FROM BPMHistoryList WHERE acmWordNum=@p0", wordNum)[0]);
     }
 
     static long LogRows(string account)
     {
-        return Convert.ToInt64(Get("B", "SELECT COUNT(*) FROM WSProcessCommit_Log WHERE Account=@p0 AND Password='******'", account));
+        return Convert.ToInt64(Row("B", "SELECT COUNT(*) FROM WSProcessCommit_Log WHERE Account=@p0 AND Password='******'", account)[0]);
     }
 
     [Fact]
@@ -52,11 +53,12 @@ public class WebService1Tests
 
         Assert.True(result.success, result.msg);
         Assert.Equal("1個資料列受影響", result.msg);
-        Assert.Equal(1, ActMain("10400801", "acmPassFlag"));
-        Assert.Equal("u001", ActMain("10400801", "acmPassUser"));
-        Assert.Equal(new DateTime(2026, 12, 13, 10, 20, 30), ActMain("10400801", "acmPassDtime"));
-        Assert.Equal(new DateTime(2026, 12, 13), ActMain("10400801", "acmPassDate"));
-        Assert.Equal("F10400801-1", Get("F", "SELECT SN FROM BPMHistoryList WHERE acmWordNum='10400801' AND acmYear=104 AND acmNo1=1"));
+        DataRow row = ActMain("10400801");
+        Assert.Equal(1, row["acmPassFlag"]);
+        Assert.Equal("u001", row["acmPassUser"]);
+        Assert.Equal(new DateTime(2026, 12, 13, 10, 20, 30), row["acmPassDtime"]);
+        Assert.Equal(new DateTime(2026, 12, 13), row["acmPassDate"]);
+        Assert.Equal("F10400801-1", Row("F", "SELECT SN FROM BPMHistoryList WHERE acmWordNum='10400801' AND acmYear=104 AND acmNo1=1")[0]);
         Assert.Equal(2, LogRows("t-approve"));
     }
 
@@ -72,7 +74,7 @@ public class WebService1Tests
         bool passed = acmMoney == payMoney && payMoney > 0;
         Assert.Equal(passed, result.success);
         Assert.Equal(msg, result.msg);
-        Assert.Equal(passed ? 1 : 0, ActMain(wordNum, "acmUnitPassFlag"));
+        Assert.Equal(passed ? 1 : 0, ActMain(wordNum)["acmUnitPassFlag"]);
         Assert.Equal(passed ? 1 : 0, History(wordNum));
     }
 
@@ -83,10 +85,11 @@ public class WebService1Tests
         WebService1.ResultClass result = Commit("t-close", "1", "2", "A1", "1", "F10400805-1");
 
         Assert.True(result.success, result.msg);
+        DataRow row = ActMain("10400805");
         foreach (string col in new[] { "acmPassFlag", "acmUnitPassFlag", "BPMFlag" })
-            Assert.Equal(0, ActMain("10400805", col));
-        Assert.Equal(DBNull.Value, ActMain("10400805", "acmPassUser"));
-        Assert.Equal(DBNull.Value, ActMain("10400805", "acmPassDate"));
+            Assert.Equal(0, row[col]);
+        Assert.Equal(DBNull.Value, row["acmPassUser"]);
+        Assert.Equal(DBNull.Value, row["acmPassDate"]);
     }
 
     [Fact]
@@ -97,7 +100,7 @@ public class WebService1Tests
 
         Assert.True(result.success, result.msg);
         Assert.Equal("無任何資料異動[不需異動DB]", result.msg);
-        Assert.Equal(1, ActMain("10400806", "acmPassFlag"));
+        Assert.Equal(1, ActMain("10400806")["acmPassFlag"]);
         Assert.Equal(1, History("10400806"));
     }
 
@@ -108,7 +111,7 @@ public class WebService1Tests
         WebService1.ResultClass result = Commit("t-noletter", "1", "1", "A1", "1", "F10400807-1", "Z10400807-1");
 
         Assert.False(result.success);
-        Assert.Equal(0, ActMain("10400807", "acmPassFlag"));
+        Assert.Equal(0, ActMain("10400807")["acmPassFlag"]);
         Assert.Equal(0, History("10400807"));
         Assert.Equal(2, LogRows("t-noletter"));
     }
@@ -132,10 +135,11 @@ public class WebService1Tests
         DBHelper.Execute("B", "DELETE FROM actPay WHERE acmYear=103 AND acmNo=10; INSERT INTO actPay (acmYear,acmNo,acpPayYear,acpPayNo,acpPassFlag,acpPassMoney,acpPassUser) VALUES (103,10,103,1,0,100,'old')");
 
         Assert.True(JsonConvert.DeserializeObject<WebService1.ResultClass>(new WebService1().UpdateactPayData()).success);
-        Assert.Equal(1, Get("B", "SELECT acpPassFlag FROM actPay WHERE acmYear=103 AND acmNo=10"));
-        Assert.Equal(DateTime.Today, Get("B", "SELECT acpPassDate FROM actPay WHERE acmYear=103 AND acmNo=10"));
-        Assert.Equal(DBNull.Value, Get("B", "SELECT acpPassMoney FROM actPay WHERE acmYear=103 AND acmNo=10"));
-        Assert.Equal("測試人員", Get("B", "SELECT acpPassUser FROM actPay WHERE acmYear=103 AND acmNo=10"));
+        DataRow row = Row("B", "SELECT * FROM actPay WHERE acmYear=103 AND acmNo=10");
+        Assert.Equal(1, row["acpPassFlag"]);
+        Assert.Equal(DateTime.Today, row["acpPassDate"]);
+        Assert.Equal(DBNull.Value, row["acpPassMoney"]);
+        Assert.Equal("測試人員", row["acpPassUser"]);
     }
 
     [Fact]
@@ -144,9 +148,10 @@ public class WebService1Tests
         DBHelper.Execute("F", "DELETE FROM actMain WHERE acmYear=105 AND acmWordNum='10400846'; INSERT INTO actMain (acmYear,acmWordNum,acmNo1,acmPassFlag) VALUES (105,'10400846',1,1)");
 
         Assert.True(JsonConvert.DeserializeObject<WebService1.ResultClass>(new WebService1().UpdateactMainData()).success);
-        Assert.Equal(0, Get("F", "SELECT acmPassFlag FROM actMain WHERE acmYear=105 AND acmWordNum='10400846'"));
-        Assert.Equal(DateTime.Today, Get("F", "SELECT acmPassDate FROM actMain WHERE acmYear=105 AND acmWordNum='10400846'"));
-        Assert.Equal("測試人員", Get("F", "SELECT acmPassUser FROM actMain WHERE acmYear=105 AND acmWordNum='10400846'"));
+        DataRow row = Row("F", "SELECT * FROM actMain WHERE acmYear=105 AND acmWordNum='10400846'");
+        Assert.Equal(0, row["acmPassFlag"]);
+        Assert.Equal(DateTime.Today, row["acmPassDate"]);
+        Assert.Equal("測試人員", row["acmPassUser"]);
     }
 
     [Fact]
