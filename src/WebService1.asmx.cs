@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Configuration;
 using System.Data;
 using System.Security.Cryptography;
 using System.Text;
@@ -161,6 +162,9 @@ namespace CysaNo
             {
                 SavaWSProcessCommitLog(account, password, Data);
 
+                //帳號、密碼(SHA256)需與 Web.config 的 WSAccount、WSPassword 相同
+                if (account != ConfigurationManager.AppSettings["WSAccount"] || GetString_SHA256(password) != ConfigurationManager.AppSettings["WSPassword"])
+                    tmpLoginErrmsg = "帳號或密碼錯誤";
             }
             catch (Exception e)
             {
@@ -250,7 +254,7 @@ namespace CysaNo
                                 //檢查是否需要異動上傳資料
                                 if (tmpDic.ContainsKey("Delete"))
                                 {
-                                    t_count = actManinCls.DeleteData(tmpYear, tmpacmWordNum, tmpDBselect, tmpacmNO1);
+                                    t_count += actManinCls.DeleteData(tmpYear, tmpacmWordNum, tmpDBselect, tmpacmNO1);
                                 }
                                 else
                                 {
@@ -288,7 +292,7 @@ namespace CysaNo
                                     //判斷是否可以異動BPM資料
                                     if (IsChangeData)
                                     {
-                                        t_count = actManinCls.UpdateData(tmpDic, tmpYear, tmpacmWordNum, tmpDBselect, tmpacmNO1);
+                                        t_count += actManinCls.UpdateData(tmpDic, tmpYear, tmpacmWordNum, tmpDBselect, tmpacmNO1);
                                     }
                                 }
 
@@ -296,7 +300,7 @@ namespace CysaNo
 
                                 if (IsSaveHistort)
                                 {
-                                   t_acmCount = SaveBPMHistoryListTable(tmpRow, tmpYear, tmpacmNO1, tmpDBselect, tmpacmWordNum);
+                                   t_acmCount += SaveBPMHistoryListTable(tmpRow, tmpYear, tmpacmNO1, tmpDBselect, tmpacmWordNum);
                                 }
 
                             }

@@ -9,11 +9,11 @@ using Xunit;
 // 需要 db/setup.sh 建好的 MariaDB；每個測試先清掉再寫入自己的資料
 public class WebService1Tests
 {
-    static WebService1.ResultClass Commit(string account, string endFlag, string endStatus, string formType, string status, params string[] sns)
+    static WebService1.ResultClass Commit(string password, string endFlag, string endStatus, string formType, string status, params string[] sns)
     {
         string data = JsonConvert.SerializeObject(sns.Select(sn => new { SN = sn, TaskID = "T1", StepID = "S1", NodeName = "決行", FormType = formType, HandleLeadTitle = "主任", HandleAccount = "u001", HandleDate = "2026/12/13 10:20:30", HandleStatus = status, HandleCommit = "同意", HandleEndFlag = endFlag, HandleEndStatus = endStatus }));
-        DBHelper.Execute("B", "DELETE FROM WSProcessCommit_Log WHERE Account=@p0", account);
-        return JsonConvert.DeserializeObject<WebService1.ResultClass>(new WebService1().WSProcessCommit(account, "secret", data));
+        DBHelper.Execute("B", "DELETE FROM WSProcessCommit_Log WHERE Account='bpm'");
+        return JsonConvert.DeserializeObject<WebService1.ResultClass>(new WebService1().WSProcessCommit("bpm", password, data));
     }
 
     //F 的 actMain 案件 104-wordNum-1 (acmNo=wordNum)，旗標都設成 flag，actPay 核准金額 payMoney
@@ -40,16 +40,16 @@ public class WebService1Tests
         return Convert.ToInt64(Row("F", "SELECT COUNT(*) FROM BPMHistoryList WHERE acmWordNum=@p0", wordNum)[0]);
     }
 
-    static long LogRows(string account)
+    static long LogRows()
     {
-        return Convert.ToInt64(Row("B", "SELECT COUNT(*) FROM WSProcessCommit_Log WHERE Account=@p0 AND Password='******'", account)[0]);
+        return Convert.ToInt64(Row("B", "SELECT COUNT(*) FROM WSProcessCommit_Log WHERE Account='bpm' AND Password='******'")[0]);
     }
 
     [Fact]
     public void WSProcessCommit_ApprovingRow_UpdatesCaseSavesHistoryAndLogs()
     {
         Seed("10400801", 0, 0, 0);
-        WebService1.ResultClass result = Commit("t-approve", "1", "1", "A1", "1", "F10400801-1");
+        WebService1.ResultClass result = Commit("secret", "1", "1", "A1", "1", "F10400801-1");
 
         Assert.True(result.success, result.msg);
         Assert.Equal("1個資料列受影響", result.msg);
@@ -59,7 +59,7 @@ public class WebService1Tests
         Assert.Equal(new DateTime(2026, 12, 13, 10, 20, 30), row["acmPassDtime"]);
         Assert.Equal(new DateTime(2026, 12, 13), row["acmPassDate"]);
         Assert.Equal("F10400801-1", Row("F", "SELECT SN FROM BPMHistoryList WHERE acmWordNum='10400801' AND acmYear=104 AND acmNo1=1")[0]);
-        Assert.Equal(2, LogRows("t-approve"));
+        Assert.Equal(2, LogRows());
     }
 
     [Theory]
@@ -69,7 +69,7 @@ public class WebService1Tests
     public void WSProcessCommit_A5UnitPass_ChecksTotals(string wordNum, decimal acmMoney, decimal payMoney, string msg)
     {
         Seed(wordNum, acmMoney, 0, payMoney);
-        WebService1.ResultClass result = Commit("t-a5", "0", "", "A5", "1", "F" + wordNum + "-1");
+        WebService1.ResultClass result = Commit("secret", "0", "", "A5", "1", "F" + wordNum + "-1");
 
         bool passed = acmMoney == payMoney && payMoney > 0;
         Assert.Equal(passed, result.success);
@@ -82,7 +82,7 @@ public class WebService1Tests
     public void WSProcessCommit_ClosingRow_ClearsFlags()
     {
         Seed("10400805", 0, 1, 0);
-        WebService1.ResultClass result = Commit("t-close", "1", "2", "A1", "1", "F10400805-1");
+        WebService1.ResultClass result = Commit("secret", "1", "2", "A1", "1", "F10400805-1");
 
         Assert.True(result.success, result.msg);
         DataRow row = ActMain("10400805");
@@ -96,7 +96,7 @@ public class WebService1Tests
     public void WSProcessCommit_RowWithoutChange_SavesHistoryOnly()
     {
         Seed("10400806", 0, 1, 0);
-        WebService1.ResultClass result = Commit("t-same", "0", "", "A1", "1", "F10400806-1");
+        WebService1.ResultClass result = Commit("secret", "0", "", "A1", "1", "F10400806-1");
 
         Assert.True(result.success, result.msg);
         Assert.Equal("無任何資料異動[不需異動DB]", result.msg);
@@ -108,20 +108,44 @@ public class WebService1Tests
     public void WSProcessCommit_LetterWithoutDatabase_CommitsNothing()
     {
         Seed("10400807", 0, 0, 0);
-        WebService1.ResultClass result = Commit("t-noletter", "1", "1", "A1", "1", "F10400807-1", "Z10400807-1");
+        WebService1.ResultClass result = Commit("secret", "1", "1", "A1", "1", "F10400807-1", "Z10400807-1");
 
         Assert.False(result.success);
         Assert.Equal(0, ActMain("10400807")["acmPassFlag"]);
         Assert.Equal(0, History("10400807"));
-        Assert.Equal(2, LogRows("t-noletter"));
+        Assert.Equal(2, LogRows());
+    }
+
+    [Fact]
+    public void WSProcessCommit_WrongPassword_ChangesNothing()
+    {
+        Seed("10400808", 0, 0, 0);
+        WebService1.ResultClass result = Commit("wrong", "1", "1", "A1", "1", "F10400808-1");
+
+        Assert.False(result.success);
+        Assert.Equal("帳號或密碼錯誤", result.msg);
+        Assert.Equal(0, ActMain("10400808")["acmPassFlag"]);
+        Assert.Equal(0, History("10400808"));
+    }
+
+    [Fact]
+    public void WSProcessCommit_LastRowWithoutChange_CountsEarlierRows()
+    {
+        Seed("10400809", 0, 0, 0);
+        WebService1.ResultClass result = Commit("secret", "1", "1", "A1", "1", "F10400809-1", "F10400809-2");
+
+        Assert.True(result.success, result.msg);
+        Assert.Equal("1個資料列受影響", result.msg);
+        Assert.Equal(1, ActMain("10400809")["acmPassFlag"]);
+        Assert.Equal(2, History("10400809"));
     }
 
     [Fact]
     public void WSProcessCommit_BadData_Fails()
     {
         WebService1 service = new WebService1();
-        WebService1.ResultClass invalid = JsonConvert.DeserializeObject<WebService1.ResultClass>(service.WSProcessCommit("t-bad", "", "not json"));
-        WebService1.ResultClass empty = JsonConvert.DeserializeObject<WebService1.ResultClass>(service.WSProcessCommit("t-bad", "", "[]"));
+        WebService1.ResultClass invalid = JsonConvert.DeserializeObject<WebService1.ResultClass>(service.WSProcessCommit("bpm", "secret", "not json"));
+        WebService1.ResultClass empty = JsonConvert.DeserializeObject<WebService1.ResultClass>(service.WSProcessCommit("bpm", "secret", "[]"));
 
         Assert.False(invalid.success);
         Assert.NotEmpty(invalid.msg);
