@@ -24,7 +24,7 @@ namespace CysaNo
     public class WebService1 : System.Web.Services.WebService
     {
         actPay actpayCls = new actPay();
-        actMain actManinCls = new actMain();
+        actMain actMainCls = new actMain();
         BPMHistoryList BPMHistoryListCls = new BPMHistoryList();
         
 
@@ -57,9 +57,9 @@ namespace CysaNo
             string jsonString = JsonConvert.SerializeObject(tmpData);
 
             //反轉json
-            DataTable myjosnrow = new DataTable();
-            myjosnrow = tmpData.Clone();
-            myjosnrow = JsonConvert.DeserializeObject<DataTable>(jsonString);
+            DataTable myjsonrow = new DataTable();
+            myjsonrow = tmpData.Clone();
+            myjsonrow = JsonConvert.DeserializeObject<DataTable>(jsonString);
 
             //回傳結果
             ResultClass tmpResult = new ResultClass();
@@ -69,7 +69,7 @@ namespace CysaNo
             {
                 try
                 {
-                    foreach (DataRow tmpRow in myjosnrow.Rows)
+                    foreach (DataRow tmpRow in myjsonrow.Rows)
                     {
                         actpayCls.UpdateactPayData(tmpRow);
                     }
@@ -110,24 +110,24 @@ namespace CysaNo
             string jsonString = JsonConvert.SerializeObject(tmpData);
 
             //反轉json
-            DataTable myjosnrow = new DataTable();
-            myjosnrow = tmpData.Clone();
-            myjosnrow = JsonConvert.DeserializeObject<DataTable>(jsonString);
+            DataTable myjsonrow = new DataTable();
+            myjsonrow = tmpData.Clone();
+            myjsonrow = JsonConvert.DeserializeObject<DataTable>(jsonString);
 
             //回傳結果
             ResultClass tmpResult = new ResultClass();
 
             //檢查資料內容為是否錯誤
-            if (myjosnrow.Rows.Count > 0)
+            if (myjsonrow.Rows.Count > 0)
             {
                 //開啟交易模式
                 using (TransactionScope T = new TransactionScope())
                 {
                     try
                     {
-                        foreach (DataRow tmpRow in myjosnrow.Rows)
+                        foreach (DataRow tmpRow in myjsonrow.Rows)
                         {
-                            actManinCls.UpdateactMainData2( tmpRow);
+                            actMainCls.UpdateactMainData2( tmpRow);
                         }
                         T.Complete();
                         tmpResult.success = true;
@@ -160,7 +160,7 @@ namespace CysaNo
             string tmpLoginErrmsg = "";
             try
             {
-                SavaWSProcessCommitLog(account, password, Data);
+                SaveWSProcessCommitLog(account, password, Data);
 
                 //帳號、密碼(SHA256)需與 Web.config 的 WSAccount、WSPassword 相同
                 if (account != ConfigurationManager.AppSettings["WSAccount"] || GetString_SHA256(password) != ConfigurationManager.AppSettings["WSPassword"])
@@ -188,13 +188,13 @@ namespace CysaNo
                 tmpData.Columns.Add("HandleEndStatus");
 
                 //json格式轉成table
-                DataTable myjosnrow = new DataTable();
-                myjosnrow = tmpData.Clone();
+                DataTable myjsonrow = new DataTable();
+                myjsonrow = tmpData.Clone();
 
                 //檢查json資料是否為空
                 try
                 {
-                    myjosnrow = JsonConvert.DeserializeObject<DataTable>(Data);
+                    myjsonrow = JsonConvert.DeserializeObject<DataTable>(Data);
                 }
                 catch (Exception e)
                 {
@@ -218,14 +218,14 @@ namespace CysaNo
                 bool ChangeFlag = false;
 
                 //資料有存在
-                if (myjosnrow.Rows.Count > 0)
+                if (myjsonrow.Rows.Count > 0)
                 {
                     //開啟交易模式
                     using (TransactionScope T = new TransactionScope())
                     {
                         try
                         {
-                            foreach (DataRow tmpRow in myjosnrow.Rows)
+                            foreach (DataRow tmpRow in myjsonrow.Rows)
                             {
                                 //1.由sn判斷出 acmYear ,acmDataSour,acmWordNum,atmNumber
                                 string sn = tmpRow["SN"].ToString();
@@ -249,12 +249,12 @@ namespace CysaNo
 
                                 bool IsChangeData = true;
 
-                                bool IsSaveHistort = true;
+                                bool IsSaveHistory = true;
 
                                 //檢查是否需要異動上傳資料
                                 if (tmpDic.ContainsKey("Delete"))
                                 {
-                                    t_count += actManinCls.DeleteData(tmpYear, tmpacmWordNum, tmpDBselect, tmpacmNO1);
+                                    t_count += actMainCls.DeleteData(tmpYear, tmpacmWordNum, tmpDBselect, tmpacmNO1);
                                 }
                                 else
                                 {
@@ -265,25 +265,25 @@ namespace CysaNo
                                         {
                                             //判斷總金額
                                             DataTable tmpCheckResult = new DataTable();
-                                            tmpCheckResult = actManinCls.checkData(tmpDic, tmpYear, tmpacmWordNum, tmpDBselect, tmpacmNO1);
+                                            tmpCheckResult = actMainCls.checkData(tmpDic, tmpYear, tmpacmWordNum, tmpDBselect, tmpacmNO1);
 
-                                            decimal TotalMoknoey = StrFun.atoi(tmpCheckResult.Rows[0]["TotalMoney"]);
+                                            decimal TotalMoney = StrFun.atoi(tmpCheckResult.Rows[0]["TotalMoney"]);
                                             decimal TotalPayMoney = StrFun.atoi((tmpCheckResult.Rows[0]["acmMoney"]));
 
                                             //由於總表為新增所以會是0
-                                            if (TotalMoknoey == 0)
+                                            if (TotalMoney == 0)
                                             {
                                                 errmsg = "總金額為零，請先確認是否已登打資料";
                                                 IsChangeData = false;
-                                                IsSaveHistort = false;
+                                                IsSaveHistory = false;
                                             }
 
                                             //檢查是否相同，如果總金額為0就直接跳過
-                                            if ((TotalMoknoey != TotalPayMoney)&&(TotalPayMoney>0) )
+                                            if ((TotalMoney != TotalPayMoney)&&(TotalPayMoney>0) )
                                             {
                                                 errmsg = "請購金額錯與總金額不符合，請確認";
                                                 IsChangeData = false;
-                                                IsSaveHistort = false;
+                                                IsSaveHistory = false;
                                             }
                                         }
                                     }
@@ -292,13 +292,13 @@ namespace CysaNo
                                     //判斷是否可以異動BPM資料
                                     if (IsChangeData)
                                     {
-                                        t_count += actManinCls.UpdateData(tmpDic, tmpYear, tmpacmWordNum, tmpDBselect, tmpacmNO1);
+                                        t_count += actMainCls.UpdateData(tmpDic, tmpYear, tmpacmWordNum, tmpDBselect, tmpacmNO1);
                                     }
                                 }
 
 
 
-                                if (IsSaveHistort)
+                                if (IsSaveHistory)
                                 {
                                    t_acmCount += SaveBPMHistoryListTable(tmpRow, tmpYear, tmpacmNO1, tmpDBselect, tmpacmWordNum);
                                 }
@@ -366,7 +366,7 @@ namespace CysaNo
 
             //回傳結果轉成json
             string jsonResultstring = JsonConvert.SerializeObject(tmpResult);
-            SavaWSProcessCommitLog(account, password, "回傳結果：" + jsonResultstring.Replace("'", ""));
+            SaveWSProcessCommitLog(account, password, "回傳結果：" + jsonResultstring.Replace("'", ""));
             return jsonResultstring;
         }
 
@@ -513,7 +513,7 @@ namespace CysaNo
             return BPMHistoryListCls.InsertData("BPMHistoryList", tmpData, tmpDBselect);
         }
 
-        protected int SavaWSProcessCommitLog(string tmpaccount,string tmppassword,string tmpData)
+        protected int SaveWSProcessCommitLog(string tmpaccount,string tmppassword,string tmpData)
         {
             //1.建立DataTable結構
             DataTable tmpData1 = new DataTable();
