@@ -57,8 +57,7 @@ namespace CysaNo
             string jsonString = JsonConvert.SerializeObject(tmpData);
 
             //反轉json
-            DataTable myjsonrow = new DataTable();
-            myjsonrow = tmpData.Clone();
+            DataTable myjsonrow = tmpData.Clone();
             myjsonrow = JsonConvert.DeserializeObject<DataTable>(jsonString);
 
             //回傳結果
@@ -110,8 +109,7 @@ namespace CysaNo
             string jsonString = JsonConvert.SerializeObject(tmpData);
 
             //反轉json
-            DataTable myjsonrow = new DataTable();
-            myjsonrow = tmpData.Clone();
+            DataTable myjsonrow = tmpData.Clone();
             myjsonrow = JsonConvert.DeserializeObject<DataTable>(jsonString);
 
             //回傳結果
@@ -188,8 +186,7 @@ namespace CysaNo
                 tmpData.Columns.Add("HandleEndStatus");
 
                 //json格式轉成table
-                DataTable myjsonrow = new DataTable();
-                myjsonrow = tmpData.Clone();
+                DataTable myjsonrow = tmpData.Clone();
 
                 //檢查json資料是否為空
                 try
@@ -239,8 +236,7 @@ namespace CysaNo
                                     tmpacmNO1 = StrFun.atoi(SNs[1]);
 
                                 //是A5是必須要再判斷金額有沒有輸入，以及是否與總數金額相符
-                                Dictionary<string, object> tmpDic = new Dictionary<string, object>();
-                                tmpDic = UpdateData(tmpRow);
+                                Dictionary<string, object> tmpDic = UpdateData(tmpRow);
 
                                 if (tmpDic.Count>0)
                                 {
@@ -264,11 +260,10 @@ namespace CysaNo
                                         if (tmpDic["acmUnitPassFlag"].ToString().Equals("1"))
                                         {
                                             //判斷總金額
-                                            DataTable tmpCheckResult = new DataTable();
-                                            tmpCheckResult = actMainCls.checkData(tmpDic, tmpYear, tmpacmWordNum, tmpDBselect, tmpacmNO1);
+                                            DataTable tmpCheckResult = actMainCls.checkData(tmpDic, tmpYear, tmpacmWordNum, tmpDBselect, tmpacmNO1);
 
                                             decimal TotalMoney = StrFun.atoi(tmpCheckResult.Rows[0]["TotalMoney"]);
-                                            decimal TotalPayMoney = StrFun.atoi((tmpCheckResult.Rows[0]["acmMoney"]));
+                                            decimal TotalPayMoney = StrFun.atoi(tmpCheckResult.Rows[0]["acmMoney"]);
 
                                             //由於總表為新增所以會是0
                                             if (TotalMoney == 0)
